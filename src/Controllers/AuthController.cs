@@ -166,7 +166,7 @@ namespace ValdeRel.Controllers
             Response.Cookies?.Delete("finans_bot");
             Response.Cookies?.Delete("m_connection_timeout");   
 
-            Response.Cookies?.Delete("SRXLOGIN:LASTUSERINFO");
+            Response.Cookies?.Delete("SRXLOGIN%3ALASTUSERINFO");   // SRXLOGIN:LASTUSERINFO, kodlanmış: ASP.NET Core 5+ geçersiz çerez adını kodlamaz, hata verir
             Response.Cookies?.Delete("__RequestVerificationToken");
             Response.Cookies?.Delete("lst");
             Response.Cookies?.Delete("ruf");
@@ -174,7 +174,7 @@ namespace ValdeRel.Controllers
             Response.Cookies?.Delete(session_controldatetime);
             Response.Cookies?.Delete("finans_stokkullan");
             Response.Cookies?.Delete("bolge");
-            Response.Cookies?.Delete("finans_satırdus");
+            Response.Cookies?.Delete("finans_sat%C4%B1rdus");   // finans_satırdus, kodlanmış
             Response.Cookies?.Delete("nf_kategori");
             Response.Cookies?.Delete("clickcount");
             Response.Cookies?.Delete("finans_iskontosil");

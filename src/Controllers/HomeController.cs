@@ -112,7 +112,7 @@ namespace ValdeRel.Controllers
                             SUM(CASE WHEN [FATURALANDI]='1' THEN 1 ELSE 0 END) as faturali,
                             SUM(CASE WHEN [FATURALANDI]='0' THEN 1 ELSE 0 END) as faturasiz
                             FROM [tblrenta] 
-                            WHERE CAST(ISNULL([DONUSSUBEDEV], [SUBEDEV]) AS DATE) = CAST(@tarih AS DATE)
+                            WHERE CAST([BIT_TARIHI] AS DATE) = CAST(@tarih AS DATE)
                             AND [DURUM]='0' 
                             AND [SILINEN_KAYIT] != '1'
                             AND (@subedev = 0 OR ISNULL([DONUSSUBEDEV], [SUBEDEV]) = @subedev)";

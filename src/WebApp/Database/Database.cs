@@ -1,15 +1,15 @@
 namespace ValdeRel.Database
 {
-    public class Database
+    public partial class Database
     {
         public string lisans_ConnectString()
         {
-            return @"server=tcp:db.example,47433;user id = <DB_USER>;password = <DB_PASSWORD>;database=<DB_NAME>";
+            return Environment.GetEnvironmentVariable("VALDEREL_DB") ?? @"server=tcp:db.example,47433;user id = <DB_USER>;password = <DB_PASSWORD>;database=<DB_NAME>";
         } 
 
         public string ConnectionString()
         {
-            return @"server=tcp:db.example,47433;user id = <DB_USER>;password = <DB_PASSWORD>;database=<DB_NAME>";
+            return Environment.GetEnvironmentVariable("VALDEREL_DB") ?? @"server=tcp:db.example,47433;user id = <DB_USER>;password = <DB_PASSWORD>;database=<DB_NAME>";
         }
 
        

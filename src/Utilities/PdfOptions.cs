@@ -1,0 +1,5 @@
+namespace ValdeRel.Utilities;
+
+public class PdfOptions
+{
+}

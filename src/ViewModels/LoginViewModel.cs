@@ -1,0 +1,9 @@
+namespace ValdeRel.ViewModels
+{
+    public class LoginViewModel
+    {
+        public string? Username { get; set; }
+
+        public string? Password { get; set; }
+    }
+}
