@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Authentication.Cookies;
 using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Localization;
 using ValdeRel.Models;
 using ValdeRel.Services;
 
@@ -20,8 +21,11 @@ builder.Services.Configure<SanalPosConfig>(builder.Configuration.GetSection(name
 
 var app = builder.Build();
 
-app.UseRequestLocalization(new RequestLocalizationOptions()
-    .SetDefaultCulture("tr-TR")
+// Dil, Auth/CultureManagement'ın yazdığı çerezden
+app.UseRequestLocalization(new RequestLocalizationOptions
+{
+    RequestCultureProviders = new List<IRequestCultureProvider> { new CookieRequestCultureProvider() }
+}.SetDefaultCulture("tr-TR")
     .AddSupportedCultures("tr-TR", "en-US")
     .AddSupportedUICultures("tr-TR", "en-US"));
 app.UseRouting();
