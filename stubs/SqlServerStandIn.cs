@@ -66,7 +66,6 @@ public sealed class SqlServerStandIn
                             Calistir(w, db, Encoding.Unicode.GetString(mesaj, baslik, mesaj.Length - baslik), new());
                             break;
                         case 0x03: Rpc(w, db, mesaj); break;
-                        case 0x06: Done(w, 0x0020, 0, 0); break;
                         default: return;
                     }
                     await MesajYaz(ag, cevap.ToArray());
@@ -146,29 +145,11 @@ public sealed class SqlServerStandIn
             object? deger;
             if (tip == NVarChar)
             {
-                ushort enBuyuk = BitConverter.ToUInt16(m, p);
                 p += 7;
-                MemoryStream metin = new();
-                if (enBuyuk == 0xFFFF)
-                {
-                    bool bos = BitConverter.ToUInt64(m, p) == ulong.MaxValue;
-                    p += 8;
-                    for (int parca = bos ? 0 : BitConverter.ToInt32(m, p); !bos; parca = BitConverter.ToInt32(m, p))
-                    {
-                        p += 4;
-                        if (parca == 0) break;
-                        metin.Write(m, p, parca);
-                        p += parca;
-                    }
-                    deger = bos ? null : Encoding.Unicode.GetString(metin.ToArray());
-                }
-                else
-                {
-                    ushort boy = BitConverter.ToUInt16(m, p);
-                    p += 2;
-                    deger = boy == 0xFFFF ? null : Encoding.Unicode.GetString(m, p, boy);
-                    p += boy == 0xFFFF ? 0 : boy;
-                }
+                ushort boy = BitConverter.ToUInt16(m, p);
+                p += 2;
+                deger = boy == 0xFFFF ? null : Encoding.Unicode.GetString(m, p, boy);
+                p += boy == 0xFFFF ? 0 : boy;
             }
             else if (tip == Int)
             {

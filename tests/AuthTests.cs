@@ -26,6 +26,7 @@ public class AuthTests(Uygulama uygulama)
     [Theory]
     [InlineData("ali@valderel.example", "yanlis", "Hatalı Kullanıcı Bilgisi Girdiniz!")]
     [InlineData("pasif@valderel.example", "Parola1", "Kullanıcınız Pasif Konumda.")]
+    [InlineData("", "", "Hatalı Kullanıcı Bilgisi Girdiniz!")]                     // boş form: DBNull parametreler
     public async Task Giris_reddedilen_kullanici_formda_kalir(string eposta, string parola, string mesaj)
     {
         HttpClient istemci = uygulama.Istemci();
