@@ -27,17 +27,20 @@ public class DashboardTests(Uygulama uygulama)
     [Fact]
     public async Task Sayaclar_bugunun_kayitlarini_sayar()
     {
-        Assert.Equal("TUM_KIRALAR=2 DONUS=1 TUM_REZERVASYONLAR=2 ESKI_BORC=250", Satir((await Json("GetDashboardVerileri?tumSubeler=true"))[0]));
+        Assert.Equal("TUM_KIRALAR=2 DONUS=1 TUM_REZERVASYONLAR=1 ESKI_BORC=250", Satir((await Json("GetDashboardVerileri?tumSubeler=true"))[0]));
     }
 
     [Theory]
-    [InlineData("TUM_KIRALAR", "Rez. Bekleyen|0|1|1|1|", "Aktif Kira - Kapatılmamış|0|1|1|0|")]
-    [InlineData("DONUS", "Kapatılan|1|0|0|0|")]
-    [InlineData("TUM_REZERVASYONLAR", "Tüm Rezervasyonlar|0|0|2|0|")]
-    [InlineData("ESKI_BORC", "Eski Tarihli Bakiyeler|0|0|0|0|250 ₺")]
-    public async Task Sayac_detayi_satirlarini_listeler(string tip, params string[] satirlar)
+    [InlineData("TUM_KIRALAR", "0", "Rez. Bekleyen|0|1|1|1|", "Aktif Kira - Kapatılmamış|0|1|1|0|")]
+    [InlineData("TUM_KIRALAR", "-100", "Rez. Bekleyen|0|0|0|0|", "Aktif Kira - Kapatılmamış|0|0|0|0|")]   // kaydı olmayan gün: SUM NULL
+    [InlineData("DONUS", "0", "Kapatılan|1|0|0|0|")]
+    [InlineData("DONUS", "-100", "Kapatılan|0|0|0|0|")]
+    [InlineData("TUM_REZERVASYONLAR", "0,1", "Tüm Rezervasyonlar|0|0|2|0|")]
+    [InlineData("TUM_REZERVASYONLAR", "-100", "Tüm Rezervasyonlar|0|0|0|0|")]
+    [InlineData("ESKI_BORC", "0", "Eski Tarihli Bakiyeler|0|0|0|0|250 ₺")]                           // C2'nin iki eski kirası: bakiyesi bir kez
+    public async Task Sayac_detayi_satirlarini_listeler(string tip, string gunler, params string[] satirlar)
     {
-        string tarih = tip == "TUM_REZERVASYONLAR" ? $"{Uygulama.Gun(0)},{Uygulama.Gun(1)}" : Uygulama.Gun(0);
+        string tarih = string.Join(",", gunler.Split(',').Select(g => Uygulama.Gun(int.Parse(g))));
         string html = await Uygulama.Metin(await uygulama.GirisYap(), $"/Home/GetDashboardDetay?tarih={tarih}&tip={tip}");
 
         string[] bulunan = Regex.Matches(html, @"<tr>\s*((?:<td>.*?</td>\s*)+)</tr>")
@@ -55,6 +58,7 @@ public class DashboardTests(Uygulama uygulama)
         Assert.Equal("2500.5", buAy.GetProperty("TOPLAMGELIR").GetString());
         Assert.Equal(new[] { "0,2", "11,1", "3,1" }, buAy.GetProperty("RENKLIST").GetString()!.Split('\n').Order());
         Assert.Equal(725m, sonuc.GetProperty("yIlPlanlanan").GetDecimal());   // 300 + 2000 * (85 * 0,25 / 100)
+        Assert.Equal(20m, sonuc.GetProperty("musait").GetDecimal());          // 100 - 4 kira * 100 / 5 araç
     }
 
     [Fact]
@@ -80,7 +84,7 @@ public class DashboardTests(Uygulama uygulama)
     public async Task Takvim_silinmemis_kiralari_listeler()
     {
         JsonElement takvim = await Json("GetTakvimVerileri");
-        Assert.Equal(new[] { "34AA1", "34AA2", "34AA3", "34AA5", "34AA6" }, takvim.EnumerateArray().Select(s => s.GetProperty("PLAKA").GetString()).Order());
+        Assert.Equal(new[] { "34AA1", "34AA2", "34AA3", "34AA5", "34AA6", "34AA7" }, takvim.EnumerateArray().Select(s => s.GetProperty("PLAKA").GetString()).Order());
         Assert.Equal("Uzatma", takvim.EnumerateArray().Single(s => s.GetProperty("PLAKA").GetString() == "34AA5").GetProperty("BIT_TARIHI").GetString());
     }
 }

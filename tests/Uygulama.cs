@@ -33,10 +33,12 @@ public sealed class Uygulama : WebApplicationFactory<Program>
                 ('34AA3', 2000, '{Gun(-5)}', '{Gun(0)}', '{Gun(0)}', '0', '0', 'MERKEZ', '1', '1', 'C2', 'x', 'S3', 700, 'Web'),
                 ('34AA4', 0, '{Gun(0)}', '{Gun(0)}', '{Gun(0)}', '0', '1', 'MERKEZ', '0', '0', 'C2', 'x', 'S4', 9999, 'Web'),
                 ('34AA5', 0, '{Gun(0)}', '{Gun(0)}', 'Uzatma', '0', '0', 'MERKEZ', '0', '0', 'C3', '', '', 300, 'Web'),
-                ('34AA6', 0, '{Gun(1)}', NULL, '{Gun(4)}', '11', '0', 'MERKEZ', '0', '0', 'C3', '', '', 400, 'Web');
+                ('34AA6', 0, '{Gun(1)}', NULL, '{Gun(4)}', '11', '0', 'MERKEZ', '0', '0', 'C3', '', '', 400, 'Web'),
+                ('34AA7', 0, '{Gun(-400)}', '{Gun(-400)}', '{Gun(-399)}', '0', '0', 'MERKEZ', '1', '1', 'C2', 'x', 'S7', 100, 'Web');
             INSERT INTO tblfilo (PLAKA, KIRA_UCRETI, SERVIS_KM, SERVIS_TARIH01, Kasko_Sigorta_Bit_Tarihi, Trafik_Sigortasi_Bit_Tarihi, Egzoz_Muayene_Gecerlilik_Tarihi, SILINEN_KAYIT) VALUES
                 ('34AA1', 1000, 50000, '{Gun(-10)}', '{Gun(-5)}', '{Gun(100)}', '{Gun(-40)}', '0'),
                 ('34AA2', 1000, 90000, '{Gun(-10)}', '{Gun(100)}', '{Gun(100)}', '{Gun(100)}', '0'),
+                ('34AA3', 0, 0, NULL, NULL, NULL, NULL, '0'), ('34AA5', 0, 0, NULL, NULL, NULL, NULL, '0'), ('34AA6', 0, 0, NULL, NULL, NULL, NULL, '0'),
                 ('34AA9', 5000, 0, NULL, NULL, NULL, NULL, '1');
             INSERT INTO vwareport5 (CARI_FIRMA_KODU, BAKIYE) VALUES ('C2', 250), ('C1', 100);");
     }

@@ -60,10 +60,10 @@ namespace ValdeRel.Controllers
                     {
                         string sql = @"SELECT 
                             COUNT(*) as toplam,
-                            SUM(CASE WHEN [DURUM]='0' THEN 1 ELSE 0 END) as renk0,
-                            SUM(CASE WHEN [DURUM]='3' THEN 1 ELSE 0 END) as renk3,
-                            SUM(CASE WHEN [DURUM]='11' THEN 1 ELSE 0 END) as renk11,
-                            SUM(CASE WHEN [EFATURA] IS NULL OR [EFATURA] IN ('0','') THEN 1 ELSE 0 END) as faturaYok
+                            ISNULL(SUM(CASE WHEN [DURUM]='0' THEN 1 ELSE 0 END), 0) as renk0,
+                            ISNULL(SUM(CASE WHEN [DURUM]='3' THEN 1 ELSE 0 END), 0) as renk3,
+                            ISNULL(SUM(CASE WHEN [DURUM]='11' THEN 1 ELSE 0 END), 0) as renk11,
+                            ISNULL(SUM(CASE WHEN [EFATURA] IS NULL OR [EFATURA] IN ('0','') THEN 1 ELSE 0 END), 0) as faturaYok
                             FROM [tblrenta] 
                             WHERE CAST([TARIH01] AS DATE) = CAST(@tarih AS DATE)
                             AND [BIT_TARIHI] NOT IN ('Birebir Gün-Gün','Uzatma','Araç Takası')
@@ -109,8 +109,8 @@ namespace ValdeRel.Controllers
                         // SUBEDEV: DONUSSUBEDEV varsa onu, yoksa SUBEDEV kullan
                         string sql = @"SELECT 
                             COUNT(*) as toplam,
-                            SUM(CASE WHEN [FATURALANDI]='1' THEN 1 ELSE 0 END) as faturali,
-                            SUM(CASE WHEN [FATURALANDI]='0' THEN 1 ELSE 0 END) as faturasiz
+                            ISNULL(SUM(CASE WHEN [FATURALANDI]='1' THEN 1 ELSE 0 END), 0) as faturali,
+                            ISNULL(SUM(CASE WHEN [FATURALANDI]='0' THEN 1 ELSE 0 END), 0) as faturasiz
                             FROM [tblrenta] 
                             WHERE CAST([BIT_TARIHI] AS DATE) = CAST(@tarih AS DATE)
                             AND [DURUM]='0' 
@@ -149,8 +149,8 @@ namespace ValdeRel.Controllers
 
                         string sql = @"SELECT 
                             COUNT(*) as toplam,
-                            SUM(CASE WHEN [DURUM]='0' THEN 1 ELSE 0 END) as renk0,
-                            SUM(CASE WHEN [DURUM]='11' THEN 1 ELSE 0 END) as renk11
+                            ISNULL(SUM(CASE WHEN [DURUM]='0' THEN 1 ELSE 0 END), 0) as renk0,
+                            ISNULL(SUM(CASE WHEN [DURUM]='11' THEN 1 ELSE 0 END), 0) as renk11
                             FROM [tblrenta] 
                             WHERE (CAST([TARIH01] AS DATE) = CAST(@tarih1 AS DATE)";
 
@@ -194,15 +194,16 @@ namespace ValdeRel.Controllers
                     else if (tip == "ESKI_BORC")
                     {
                         string sql = @"SELECT 
-                            MIN(CAST([TARIH01] AS DATE)) as oncekiTarih, 
+                            MIN(r.oncekiTarih) as oncekiTarih, 
                             SUM(u.[BAKIYE]) as toplam 
                             FROM [vwareport5] as u
-                            LEFT OUTER JOIN [tblrenta] as r ON (u.CARI_FIRMA_KODU=r.CARIKOD) 
+                            INNER JOIN (SELECT r.CARIKOD, MIN(CAST([TARIH01] AS DATE)) as oncekiTarih FROM [tblrenta] as r
                             WHERE r.SILINEN_KAYIT != '1' 
                             AND r.ACIKLAMA2<>'' 
                             AND r.SOZLESME<>''
                             AND CAST([TARIH01] AS DATE) < CAST(@tarih AS DATE)
-                            AND (@subedev = 0 OR r.[SUBEDEV] = @subedev)";
+                            AND (@subedev = 0 OR r.[SUBEDEV] = @subedev)
+                            GROUP BY r.CARIKOD) as r ON (u.CARI_FIRMA_KODU=r.CARIKOD)";
 
                         using (SqlCommand cmd = new(sql, con))
                         {
@@ -344,7 +345,8 @@ namespace ValdeRel.Controllers
 
             var mevcutAyPerNode = performans[0];
             int kiradaPer = Convert.ToInt32(mevcutAyPerNode["KIRADA"] ?? "0");
-            decimal musaitPer = Math.Max(0, 100 - ((decimal)kiradaPer / 100));
+            int filoAdedi = Convert.ToInt32(_Database.SyncExecuteScalarString("SELECT COUNT(*) FROM tblfilo WHERE SILINEN_KAYIT != '1'"));
+            decimal musaitPer = filoAdedi > 0 ? Math.Max(0, 100 - ((decimal)kiradaPer * 100 / filoAdedi)) : 0;
 
             return Json(new
             {

@@ -31,11 +31,11 @@ namespace ValdeRel.Database
             string sql = $@"DECLARE @BUGUN DATE = CAST(GETDATE() AS DATE);
                 SELECT ({kiralar}) as TUM_KIRALAR,
                 (SELECT COUNT(*) FROM [tblrenta] WHERE CAST([BIT_TARIHI] AS DATE) = @BUGUN AND [DURUM]='0' AND [SILINEN_KAYIT] != '1'{SubeKosulu(subedev, "ISNULL([DONUSSUBEDEV], [SUBEDEV])")}) as DONUS,
-                ({kiralar}) as TUM_REZERVASYONLAR,
+                ({kiralar} AND [DURUM] IN ('0','11')) as TUM_REZERVASYONLAR,
                 (SELECT ISNULL(SUM(u.[BAKIYE]), 0) FROM [vwareport5] as u
-                    LEFT OUTER JOIN [tblrenta] as r ON (u.CARI_FIRMA_KODU=r.CARIKOD)
+                    WHERE u.CARI_FIRMA_KODU IN (SELECT r.CARIKOD FROM [tblrenta] as r
                     WHERE r.SILINEN_KAYIT != '1' AND r.ACIKLAMA2<>'' AND r.SOZLESME<>''
-                    AND CAST([TARIH01] AS DATE) < @BUGUN{SubeKosulu(subedev, "r.[SUBEDEV]")}) as ESKI_BORC";
+                    AND CAST([TARIH01] AS DATE) < @BUGUN{SubeKosulu(subedev, "r.[SUBEDEV]")})) as ESKI_BORC";
             return Satirlar(sql, subedev);
         }
 
