@@ -1,5 +1,3 @@
-using Microsoft.Extensions.Configuration;
-
 namespace ValdeRel.Models
 {
     public class KullanicilarModel
