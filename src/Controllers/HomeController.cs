@@ -45,7 +45,7 @@ namespace ValdeRel.Controllers
                 }
                 else
                 {
-                    Console.WriteLine($"🏢 Tüm cihazlar açık");
+                    Console.WriteLine("🏢 Tüm cihazlar açık");
                 }
 
                 List<object> liste = new();
@@ -299,7 +299,7 @@ namespace ValdeRel.Controllers
 
             foreach (var aralik in aylikAraliklar)
             {
-                string baseParey = $@" WHERE (RENTA_BASLAMA_TARIHI <= '{aralik.Sonu:yyyy-MM-dd}' 
+                string baseWhere = $@" WHERE (RENTA_BASLAMA_TARIHI <= '{aralik.Sonu:yyyy-MM-dd}' 
                       AND (BIT_TARIHI >= '{aralik.Basi:yyyy-MM-dd}' OR BIT_TARIHI IS NULL))
                       AND SILINEN_KAYIT != '1'"
                       + (subedev > 0 ? $" AND SUBEDEV = '{subedev}'" : "");
@@ -307,9 +307,9 @@ namespace ValdeRel.Controllers
                 performans.Add(
                     new Dictionary<string, string>
                     {
-                { "KIRADA", _Database.SyncExecuteScalarString($"SELECT COUNT(*) FROM tblrenta{baseParey}").ToString() },
-                { "TOPLAMGELIR", _Database.SyncExecuteScalarString($"SELECT ISNULL(SUM(SON_TUTAR), 0) FROM tblrenta{baseParey}").ToString() },
-                { "RENKLIST", BirSonrakiSatirAl($"SELECT DURUM, COUNT(*) as ADET FROM tblrenta{baseParey} AND DURUM <> '2' GROUP BY DURUM") }
+                { "KIRADA", _Database.SyncExecuteScalarString($"SELECT COUNT(*) FROM tblrenta{baseWhere}") },
+                { "TOPLAMGELIR", _Database.SyncExecuteScalarString($"SELECT ISNULL(SUM(SON_TUTAR), 0) FROM tblrenta{baseWhere}") },
+                { "RENKLIST", BirSonrakiSatirAl($"SELECT DURUM, COUNT(*) as ADET FROM tblrenta{baseWhere} AND DURUM <> '2' GROUP BY DURUM") }
                     }
                 );
             }
@@ -317,20 +317,20 @@ namespace ValdeRel.Controllers
             var excludedSubeler = new string[] { "CSB", "SANAYI", "MEYDANKARAHMAN", "14" };
 
             // Y3 Planlanan Gelir Hesaplaması
-            var master3 = aylikAraliklar[3];
+            var y3Aralik = aylikAraliklar[3];
             string excludedClause = string.Join(",", excludedSubeler.Select(s => $"'{s}'"));
             string subeFilterY3 = subedev > 0 ? $"AND SUBEDEV = '{subedev}'" : // SPESİFİK ŞUBE
                                   $"AND SUBEDEV NOT IN ({excludedClause})";   // TÜM ŞUBELERDE (COMBINED)
 
             string sqlY3Tutar = $@"SELECT ISNULL(SUM(SON_TUTAR), 0) FROM tblrenta
-                                  WHERE (RENTA_BASLAMA_TARIHI <= '{master3.Sonu:yyyy-MM-dd}' 
-                                  AND (BIT_TARIHI >= '{master3.Basi:yyyy-MM-dd}' OR BIT_TARIHI IS NULL))
+                                  WHERE (RENTA_BASLAMA_TARIHI <= '{y3Aralik.Sonu:yyyy-MM-dd}' 
+                                  AND (BIT_TARIHI >= '{y3Aralik.Basi:yyyy-MM-dd}' OR BIT_TARIHI IS NULL))
                                   AND SILINEN_KAYIT <> '1' AND DURUM <> '3' AND DURUM <> '2'
                                   {subeFilterY3}";
 
             string sqlY3Adet = $@"SELECT COUNT(*) FROM tblrenta
-                                 WHERE (RENTA_BASLAMA_TARIHI <= '{master3.Sonu:yyyy-MM-dd}' 
-                                 AND (BIT_TARIHI >= '{master3.Basi:yyyy-MM-dd}' OR BIT_TARIHI IS NULL))
+                                 WHERE (RENTA_BASLAMA_TARIHI <= '{y3Aralik.Sonu:yyyy-MM-dd}' 
+                                 AND (BIT_TARIHI >= '{y3Aralik.Basi:yyyy-MM-dd}' OR BIT_TARIHI IS NULL))
                                  AND SILINEN_KAYIT <> '1' AND DURUM <> '3' AND DURUM <> '2'
                                  {subeFilterY3}";
 
@@ -343,8 +343,8 @@ namespace ValdeRel.Controllers
 
             decimal y3Planlanan = Math.Max(0, y3Kiralik + (toplamFiloUcreti * (y3Bosa * 0.25m / 100m)));
 
-            var mevcutAyPerNode = performans[0];
-            int kiradaPer = Convert.ToInt32(mevcutAyPerNode["KIRADA"] ?? "0");
+            var mevcutAyPerformans = performans[0];
+            int kiradaPer = Convert.ToInt32(mevcutAyPerformans["KIRADA"] ?? "0");
             int filoAdedi = Convert.ToInt32(_Database.SyncExecuteScalarString("SELECT COUNT(*) FROM tblfilo WHERE SILINEN_KAYIT != '1'"));
             decimal musaitPer = filoAdedi > 0 ? Math.Max(0, 100 - ((decimal)kiradaPer * 100 / filoAdedi)) : 0;
 
