@@ -97,14 +97,14 @@ namespace ValdeRel.Controllers
                     dataBase.Select("Select U.kodu,SQL_KEY,u.MAIL,FIRMA_KODU,FIRMA_UNVAN,u.tasarruf_kodu,db_ismi from users u,FIRMA where u.kodu=FIRMA.kodu and u.MAIL=@mail",
                         new SqlParameter("@mail", (object?)model.Username ?? DBNull.Value));
 
-                    DataRow loggedInUserInfo2 = dataBase.Table.Rows[0];
-                    claims.Add(new Claim("FirmaKODU", loggedInUserInfo2["kodu"].ToString()));
-                    claims.Add(new Claim("FirmaKey", loggedInUserInfo2["SQL_KEY"].ToString()));
-                    claims.Add(new Claim("FirmaKULLANICIKODU", loggedInUserInfo2["MAIL"].ToString()));
-                    claims.Add(new Claim("FirmaCARIKOD", loggedInUserInfo2["FIRMA_KODU"].ToString()));
-                    claims.Add(new Claim("FirmaCARIUNVANI", loggedInUserInfo2["FIRMA_UNVAN"].ToString()));
-                    claims.Add(new Claim("FirmaLOGO", loggedInUserInfo2["tasarruf_kodu"].ToString()));   //  logoyu şimdilik böyle boş yere tasarruf koduna gönderiyorum
-                    claims.Add(new Claim("FirmaDBADI", loggedInUserInfo2["db_ismi"].ToString()));
+                    DataRow loggedInFirmaInfo = dataBase.Table.Rows[0];
+                    claims.Add(new Claim("FirmaKODU", loggedInFirmaInfo["kodu"].ToString()));
+                    claims.Add(new Claim("FirmaKey", loggedInFirmaInfo["SQL_KEY"].ToString()));
+                    claims.Add(new Claim("FirmaKULLANICIKODU", loggedInFirmaInfo["MAIL"].ToString()));
+                    claims.Add(new Claim("FirmaCARIKOD", loggedInFirmaInfo["FIRMA_KODU"].ToString()));
+                    claims.Add(new Claim("FirmaCARIUNVANI", loggedInFirmaInfo["FIRMA_UNVAN"].ToString()));
+                    claims.Add(new Claim("FirmaLOGO", loggedInFirmaInfo["tasarruf_kodu"].ToString()));   //  logoyu şimdilik böyle boş yere tasarruf koduna gönderiyorum
+                    claims.Add(new Claim("FirmaDBADI", loggedInFirmaInfo["db_ismi"].ToString()));
 
                     _SessionService.SetUsername(model.Username);
 

@@ -54,8 +54,8 @@ namespace ValdeRel.Controllers
 
             foreach (DataRow row in dbManager.Table.Rows)
             {
-                int rowCounter2 = (int)row[SpSipNo];
-                SpSiparisNo = encryptDecrypt.MD5Sifreleme(MitatecService.AddChars((rowCounter2 + 1).ToString(), ' ', 19));
+                int sonSipNo = (int)row[SpSipNo];
+                SpSiparisNo = encryptDecrypt.MD5Sifreleme(MitatecService.AddChars((sonSipNo + 1).ToString(), ' ', 19));
             }
 
             string[] words = Query.C_NAME.Split(' ');
